@@ -72,7 +72,10 @@ public class MenuPageEsc : MonoBehaviour
     private readonly Dictionary<PlayerAvatar, MenuSliderPlayerMicGain> playerMicGainSliders =
         new Dictionary<PlayerAvatar, MenuSliderPlayerMicGain>();
 
-    private void Awake() => playerMicrophoneVolumeSliderPrefab = MicSliderPrefab();
+    /// <summary>One prefab asset, shared by every page, as in the game.</summary>
+    private static GameObject micSliderPrefab;
+
+    private void Awake() => playerMicrophoneVolumeSliderPrefab = micSliderPrefab ??= MicSliderPrefab();
 
     /// <summary>A mic-gain row for each other player, the first at y 0, the next ones below.</summary>
     private void Start()
