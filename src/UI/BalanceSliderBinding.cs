@@ -74,12 +74,12 @@ internal sealed class BalanceSliderBinding : MonoBehaviour
                 {
                     deadWord.text = $"DEAD {Mathf.RoundToInt(dead * 100f)}%";
                     // Words dim to 35% alpha at factor 0 and reach full alpha at factor 1.
-                    deadWord.color = SliderUi.Alpha(SliderUi.Cool, 0.35f + 0.65f * dead);
+                    deadWord.color = SliderUi.Alpha(SliderUi.Cool, SliderUi.MutedDim + (1f - SliderUi.MutedDim) * dead);
                 }
                 if (aliveWord != null)
                 {
                     aliveWord.text = $"ALIVE {Mathf.RoundToInt(alive * 100f)}%";
-                    aliveWord.color = SliderUi.Alpha(SliderUi.Warm, 0.35f + 0.65f * alive);
+                    aliveWord.color = SliderUi.Alpha(SliderUi.Warm, SliderUi.MutedDim + (1f - SliderUi.MutedDim) * alive);
                 }
                 if (handle != null)
                 {

@@ -38,7 +38,7 @@ internal static class BalanceSliderInjector
                 BuildTrack(bar);
                 BuildLabels(slider, bar, out dead, out alive);
                 handle = SliderUi.MakeRaw("BalHandle", bar, SliderUi.HandleEdgeCol, SliderUi.HandleRect()).rectTransform;
-                handleFill = SliderUi.MakeRaw("BalHandleFill", handle, SliderUi.HandleCol, SliderUi.InsetFill(2f));
+                handleFill = SliderUi.MakeRaw("BalHandleFill", handle, SliderUi.HandleCol, SliderUi.InsetFill(SliderUi.EdgeThickness));
             }
 
             // Set the position now so the first frame does not show the clone at the prefab's
@@ -165,10 +165,10 @@ internal static class BalanceSliderInjector
 
         // The dead word sits inside the left end; the negative offset right-aligns the alive word
         // inside the right end.
-        SliderUi.PlaceAtBarEdge(dead, barSize, leftEdge: true, 12f, baseFont * 0.55f, SliderUi.Cool);
-        SliderUi.PlaceAtBarEdge(alive, barSize, leftEdge: false, -12f, baseFont * 0.55f, SliderUi.Warm);
+        SliderUi.PlaceAtBarEdge(dead, barSize, leftEdge: true, SliderUi.WordInset, baseFont * SliderUi.WordFontScale, SliderUi.Cool);
+        SliderUi.PlaceAtBarEdge(alive, barSize, leftEdge: false, -SliderUi.WordInset, baseFont * SliderUi.WordFontScale, SliderUi.Warm);
         SliderUi.PlaceLabel(caption, barSize, new Vector2(0.5f, 0.5f), new Vector2(0.5f, 0.5f),
-            new Vector2(0f, 18f), TextAlignmentOptions.Center, baseFont * 0.5f, SliderUi.CaptionCol);
+            new Vector2(0f, SliderUi.CaptionRise), TextAlignmentOptions.Center, baseFont * SliderUi.CaptionFontScale, SliderUi.CaptionCol);
         caption.text = "VOICE BALANCE";
     }
 }
