@@ -98,10 +98,10 @@ internal static class BalanceSliderInjector
         if (!TryGetRowBoxSpan(root, out float boxL, out float boxR))
             return;
         // Both bar ends in root space, to compare with the row box edges.
-        float pivotX = root.InverseTransformPoint(barSize.TransformPoint(new Vector3(barSize.rect.xMin, 0f, 0f))).x;
-        float pivotR = root.InverseTransformPoint(barSize.TransformPoint(new Vector3(barSize.rect.xMax, 0f, 0f))).x;
-        float extL = pivotX - boxL;
-        float extR = boxR - pivotR;
+        float barL = root.InverseTransformPoint(barSize.TransformPoint(new Vector3(barSize.rect.xMin, 0f, 0f))).x;
+        float barR = root.InverseTransformPoint(barSize.TransformPoint(new Vector3(barSize.rect.xMax, 0f, 0f))).x;
+        float extL = barL - boxL;
+        float extR = boxR - barR;
         // Total growth needed so the bar spans the row box; small differences are ignored.
         float extra = extL + extR;
         if (Mathf.Abs(extra) < 0.01f)
