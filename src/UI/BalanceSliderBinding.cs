@@ -25,7 +25,7 @@ internal sealed class BalanceSliderBinding : MonoBehaviour
     internal RectTransform? barSize;
     internal RawImage? handleFill;
 
-    private CanvasGroup? _cg;
+    private CanvasGroup _cg = null!;
     private float _last = NoValue;
     private float _lastWidth = NoValue;
     private bool _inited;

@@ -150,10 +150,10 @@ internal static class BalanceSliderInjector
         SliderUi.MakeRaw("BalTick", barSize, SliderUi.TickCol, SliderUi.TickRect());
     }
 
-    private static void BuildLabels(MenuSlider slider, RectTransform barSize, out TextMeshProUGUI dead, out TextMeshProUGUI alive)
+    private static void BuildLabels(MenuSlider slider, RectTransform barSize, out TextMeshProUGUI? dead, out TextMeshProUGUI? alive)
     {
-        dead = null!;
-        alive = null!;
+        dead = null;
+        alive = null;
         var src = slider.elementNameText;
         if (src == null) return;
         float baseFont = src.fontSize;

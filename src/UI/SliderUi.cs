@@ -209,7 +209,7 @@ internal static class SliderUi
         if (t != null) t.gameObject.SetActive(false);
     }
 
-    internal static void HideGraphic(Transform target)
+    internal static void HideGraphic(Transform? target)
     {
         if (target == null) return;
         var g = target.GetComponent<Graphic>();
